@@ -8,6 +8,8 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using Il2CppSLZ.Marrow;
 
+[assembly: MelonInfo(typeof(BlackHole.Mod), "Black Hole", "1.0.0", "BlackHole developers")]
+
 namespace BlackHole;
 
 public sealed class Mod : MelonMod
