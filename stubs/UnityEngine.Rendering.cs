@@ -11,7 +11,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum CameraRenderType { Base, Overlay }
+    public enum CameraRenderType { Base }
     public enum CameraOverrideOption { Off, On, UsePipelineSettings }
 
     public sealed class UniversalAdditionalCameraData : MonoBehaviour

@@ -12,8 +12,8 @@ public enum KeyCode { F8 = 289, F9 = 290 }
 public enum PrimitiveType { Cube = 3 }
 /// <summary>Only the mode the mod uses: the force is an acceleration, whatever the mass.</summary>
 public enum ForceMode { Acceleration = 5 }
-public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-public enum CameraType { Game = 1, SceneView = 2 }
+public enum QueryTriggerInteraction { Ignore = 1 }
+public enum CameraType { Game = 1 }
 
 public struct Vector3(float x, float y, float z)
 {
