@@ -96,7 +96,7 @@ public sealed class Mod : MelonMod
                 // this step.
                 if (!body || body.isKinematic || !bodies.Add(body.GetInstanceID())) continue;
 
-                Vector3 offset = center - (Vector3)body.worldCenterOfMass;
+                Vector3 offset = center - body.worldCenterOfMass;
                 float distance = offset.magnitude;
                 if (!float.IsFinite(distance)) continue;
 
@@ -211,8 +211,8 @@ public sealed class Mod : MelonMod
         {
             // Only game cameras that are URP Base cameras have their texture options changed.
             if (!camera || camera!.cameraType != CameraType.Game) continue;
-            UniversalAdditionalCameraData data = camera!.GetComponent<UniversalAdditionalCameraData>();
-            if (!data || data!.renderType != CameraRenderType.Base) continue;
+            UniversalAdditionalCameraData data = camera.GetComponent<UniversalAdditionalCameraData>();
+            if (!data || data.renderType != CameraRenderType.Base) continue;
             // The original options are recorded once per camera, before they are forced on, so
             // Remove can restore them.
             if (!cameras.Exists(state => state.Data == data))
@@ -240,8 +240,8 @@ public sealed class Mod : MelonMod
         {
             if (!state.Data) continue;
             // Restores only values still set to On, leaving any later change by other code alone.
-            if (state.Data!.requiresColorOption == CameraOverrideOption.On) state.Data.requiresColorOption = state.Color;
-            if (state.Data!.requiresDepthOption == CameraOverrideOption.On) state.Data.requiresDepthOption = state.Depth;
+            if (state.Data.requiresColorOption == CameraOverrideOption.On) state.Data.requiresColorOption = state.Color;
+            if (state.Data.requiresDepthOption == CameraOverrideOption.On) state.Data.requiresDepthOption = state.Depth;
         }
         cameras.Clear();
         bodies.Clear();

@@ -44,12 +44,12 @@ internal sealed class PointerDrag : IDisposable
         RigManager? player = Player.RigManager;
         // Holding something in the right hand cancels the drag, so grabbing an object never also
         // moves the hole.
-        if (!enabled || !target || !player || !player!.ControllerRig || player!.ControllerRig.IsPaused ||
-            !player!.physicsRig || !player!.physicsRig.rightHand || player!.physicsRig.rightHand.m_CurrentAttachedGO)
+        if (!enabled || !target || !player || !player!.ControllerRig || player.ControllerRig.IsPaused ||
+            !player.physicsRig || !player.physicsRig.rightHand || player.physicsRig.rightHand.m_CurrentAttachedGO)
         { Cancel(); return; }
-        BaseController controller = player!.ControllerRig.rightController;
+        BaseController controller = player.ControllerRig.rightController;
         if (!controller || !controller.isActiveAndEnabled) { Cancel(); return; }
-        OpenControllerRig? open = player!.ControllerRig.TryCast<OpenControllerRig>();
+        OpenControllerRig? open = player.ControllerRig.TryCast<OpenControllerRig>();
         if (open && open._contRtState == OpenControllerRig.TrackedState.OutOfRange) { Cancel(); return; }
 
         // Stored offsets are relative to the previous rig or controller, so they are dropped when
@@ -78,7 +78,7 @@ internal sealed class PointerDrag : IDisposable
         }
 
         float boundary = Obstruction(origin, direction, player);
-        bool hit = DragState.Hit(To(origin), To(direction), To(target!.transform.position),
+        bool hit = DragState.Hit(To(origin), To(direction), To(target.transform.position),
             Math.Max(diameter * 0.5f, 0.06f), Math.Min(Reach, boundary), out float distance);
         if (hit && pressed) state.Begin(To(origin), To(rotation), To(target.transform.position), To(origin + direction * distance));
         // A missed ray is drawn at most 5 m long.
