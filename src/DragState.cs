@@ -53,9 +53,9 @@ internal sealed class DragState
         Vector3 toCenter = center - origin;
         float p = Vector3.Dot(toCenter, direction);
         // Ray-sphere test: r² minus the squared perpendicular distance. Negative means a miss.
-        float value = radius * radius - (toCenter.LengthSquared() - p * p);
-        if (!float.IsFinite(value) || value < 0f) return false;
-        float root = MathF.Sqrt(value);
+        float discriminant = radius * radius - (toCenter.LengthSquared() - p * p);
+        if (!float.IsFinite(discriminant) || discriminant < 0f) return false;
+        float root = MathF.Sqrt(discriminant);
         if (p + root < 0f) return false;
         // p + root < 0 means the sphere is behind the ray. An origin inside the sphere gives
         // distance 0.

@@ -102,13 +102,13 @@ public sealed class Mod : MelonMod
 
                 float acceleration = Gravity.ScaledAcceleration(distance, settings.Range, settings.Strength, scale);
                 // Within 1 mm the direction is undefined, so only damping acts there.
-                Vector3 direction = distance > 0.001f ? offset * (acceleration / distance) : Vector3.zero;
+                Vector3 force = distance > 0.001f ? offset * (acceleration / distance) : Vector3.zero;
                 // Damping takes the distance divided by the scale, so it fades to zero beyond 0.8
                 // × scale.
-                direction -= body.velocity * Gravity.Damping(distance / scale);
+                force -= body.velocity * Gravity.Damping(distance / scale);
                 // Acceleration mode ignores mass. The 200 cap bounds the combined pull and
                 // damping.
-                body.AddForce(Vector3.ClampMagnitude(direction, 200f), ForceMode.Acceleration);
+                body.AddForce(Vector3.ClampMagnitude(force, 200f), ForceMode.Acceleration);
             }
         }
         catch (Exception error) { Fail(error); }
