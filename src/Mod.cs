@@ -1,10 +1,8 @@
 using System.Reflection;
 using BoneLib;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using MelonLoader;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using Il2CppSLZ.Marrow;
 
