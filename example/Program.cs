@@ -29,7 +29,7 @@ host.Controller.transform.position += new Vector3(.5f, .2f, 0f);
 host.Frame();
 host.Controller.trigger = 0f;
 host.Frame();
-Console.WriteLine($"Dragged with the controller moved by (0.5, 0.2, 0) to {hole.transform.position}");
+Console.WriteLine($"Dragged with the controller moved by (0.5, 0.2, 0) to {hole.transform.position}, cube side {hole.transform.localScale.x:F3} m");
 
 host.Menu.Find<ValueElement<float>>("Diameter").Value = .48f;
 host.Frame();
